@@ -1136,6 +1136,7 @@ namespace ObvoRo
             {
                 GlobalVar.LocalMessageControl.SendDataLocal(0, '\u00A7', null, 0);
                 GlobalVar.ThreeDDectorControl.AutoRunFlag = false;
+                GlobalVar.ThreeDDectorControl.SetAutoRunFlag(false);
             }
         }
 
