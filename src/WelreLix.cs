@@ -701,7 +701,7 @@ namespace ObvoRo
         public void SetTwoDCodeNum(string Code)
         {
             Code = "&" + Code;
-            CheckTwoDCodeNumFlagAllRespond();
+            ResetTwoDCodeNumFlag();
             SendString Sendbuf;
             Sendbuf = new SendString();
             Sendbuf.sData = new byte[40];

@@ -46,19 +46,31 @@ namespace WelreLixTests
         public void MultiScanForEvenAndOddPpc()
         {
             Fx.SetScanParameters(true);
-            // even PPC, CMultiScan.ini: ScanHeight 80, 2 trip regions 30 apart
+            // even PPC, CMultiScan.ini: ScanHeight 80, 6 trip regions 30 apart, more scans than the 15 shifts;
+            // each trip region takes the shift of its view (Top 1 is 0.5)
             Assert.Equal(5f + 80f, Wx.GetMotionTable_End(0));
             float[] Shift = Wx.GetMotionCCD_Shift(0);
-            Assert.Equal(6, Shift.Length);
-            Assert.Equal(83.3333, Shift[1], 3);
-            Assert.Equal(100 - 80 + 13.3333 - 30, Shift[4], 3);
+            Assert.Equal(18, Shift.Length);
+            Assert.Equal(83.3333 + 0.5, Shift[1], 3);
+            Assert.Equal(100 - 80 + 13.3333 - 30 + 0.5, Shift[4], 3);
             // odd PPC, SMultiScan.ini: fTableStartPoint and fCCDStartPoint, ScanHeight 60, the trip gap added
-            Assert.Equal(6f, Wx.GetMotionScanNumber(1));
+            Assert.Equal(18f, Wx.GetMotionScanNumber(1));
             Assert.Equal(7f, Wx.GetMotionTable_Start(1));
             Assert.Equal(7f + 60f, Wx.GetMotionTable_End(1));
             Assert.Equal(200 - 80 + 13.3333 + 30, Wx.GetMotionCCD_Shift(1)[4], 3);
             Assert.Equal(1, Wx.GetMotionPPCNum(1));
             Fx.SetScanParameters(false);
+        }
+
+        [Fact]
+        public void PackageObjectMarshalsToBytes()
+        {
+            SocketPackageStru Package = new SocketPackageStru();
+            Package.nLen = 5;
+            Package.pDataBuf[0] = 7;
+            byte[] Bytes = Constant.StructToBytes(Package);
+            Assert.Equal(5, System.BitConverter.ToInt32(Bytes, 4));
+            Assert.Equal(7, Bytes[9]);
         }
 
         [Fact]

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using ObvoRo;
 using ObvoRo.CommonDefine;
 using ObvoRo.Others;
@@ -68,6 +71,14 @@ namespace WelreLixTests
                 Common.DebugMsg.Add(LogType.LogEvent, "JobTests", "LogFile", "second line");
                 Assert.True(Until(() => ReadShared(Name).Contains("Test1  Test Log1")
                     && ReadShared(Name).Contains("Event   JobTests   LogFile  second line")));
+
+                // A log file that can't be written loses its line, and logging goes on.
+                Wx.SetLogFileName(Path.Combine(Folder, "NoFolder", "Log.txt"));
+                Wx.Test1();
+                Thread.Sleep(200);
+                Wx.SetLogFileName(Name);
+                Common.DebugMsg.Add(LogType.LogEvent, "JobTests", "LogFile", "after the bad name");
+                Assert.True(Until(() => ReadShared(Name).Contains("LogFile  after the bad name")));
             }
             finally
             {
@@ -82,6 +93,24 @@ namespace WelreLixTests
             Fx.Ppc[3].SendLine("1 0");
             Assert.True(Until(() => !Wx.GetPpcIsConnect(3)));
             Fx.Ppc[3].Dispose();
+
+            // A package that arrives in two reads is put together; a PPC that closes shows disconnected.
+            using (TcpClient Raw = new TcpClient(new IPEndPoint(IPAddress.Parse(PpcIps[3]), 0)))
+            {
+                Raw.Connect(ControlPc, Fx.Port);
+                Assert.True(Until(() => Wx.GetPpcIsConnect(3)));
+                byte[] Package = new byte[4103];
+                Package[0] = (byte)'*';
+                Package[1] = (byte)'X';
+                BitConverter.GetBytes(4).CopyTo(Package, 2);
+                BitConverter.GetBytes(7).CopyTo(Package, 6);
+                Package[4102] = (byte)'\r';
+                Raw.GetStream().Write(Package, 0, 3);
+                Thread.Sleep(200);
+                Raw.GetStream().Write(Package, 3, Package.Length - 3);
+                Assert.True(Until(() => Wx.GetPpcDefectNum(3) == 7));
+            }
+            Assert.True(Until(() => !Wx.GetPpcIsConnect(3)));
             Fx.Ppc[3] = Fx.Connect(ControlPc, PpcIps[3]);
             Assert.True(Until(() => Wx.GetPpcIsConnect(3)));
         }
@@ -192,6 +221,16 @@ namespace WelreLixTests
                 Assert.True(Got(Peer, 0x96, "&CodeAll"));
             }
             Assert.True(Until(() => Wx.CheckTwoDCodeNumFlagAllRespond()));
+
+            // The next code, with PPC 4 gone: its answer to the last one doesn't count.
+            Fx.Ppc[3].SendLine("1 0");
+            Assert.True(Until(() => !Wx.GetPpcIsConnect(3)));
+            Fx.Ppc[3].Dispose();
+            Wx.SetTwoDCodeNum("CodeNext");
+            Assert.True(Got(Fx.Ppc[2], 0x96, "&CodeNext"));
+            Assert.False(Wx.CheckTwoDCodeNumFlagAllRespond());
+            Fx.Ppc[3] = Fx.Connect(ControlPc, PpcIps[3]);
+            Assert.True(Until(() => Wx.GetPpcIsConnect(3)));
         }
 
         [Fact]

@@ -156,7 +156,7 @@ namespace WelreLixTests
                     IniFile Ini = new IniFile(Name);
                     Ini.WriteValue("ScanInfo", "Enable", true);
                     Ini.WriteValue("ScanInfo", "ScanHeight", Name.Contains("CMulti") ? 80f : 60f);
-                    Ini.WriteValue("ScanInfo", "scanTripRegions", 2);
+                    Ini.WriteValue("ScanInfo", "scanTripRegions", 6);
                     Ini.WriteValue("ScanInfo", "scanTripGap", 30f);
                     Ini.WriteValue("ScanInfo", "PcsNumber", 2);
                 }

@@ -190,6 +190,7 @@ namespace ObvoRo.MessageCenter
 
     }
 
+    [StructLayout(LayoutKind.Sequential)]
     public class SocketPackageStru
     {
         public SocketPackageStru()
@@ -204,7 +205,7 @@ namespace ObvoRo.MessageCenter
 
         public byte cEndByte;            //   package End byte
 
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Constant.MAX_BUFFERSIZE)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = Constant.MAX_BUFFERSIZE)]
         public byte[] pDataBuf;
     }
 

@@ -150,10 +150,17 @@ namespace ObvoRo.CommonDefine
                         lock (LogLock)
                         {
                             Buffer = m_Queue.Dequeue();
-                            using (StreamWriter LogTXT = new StreamWriter(LogFileName, true, Encoding.Default))
+                            try
                             {
-                                LogTXT.WriteLine(Buffer);
-                                LogTXT.Close();
+                                using (StreamWriter LogTXT = new StreamWriter(LogFileName, true, Encoding.Default))
+                                {
+                                    LogTXT.WriteLine(Buffer);
+                                    LogTXT.Close();
+                                }
+                            }
+                            catch (Exception)
+                            {
+                                //寫不進LOG檔時丟掉這一筆，線程繼續執行
                             }
                         }
                     }

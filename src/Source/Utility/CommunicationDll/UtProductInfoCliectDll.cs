@@ -219,11 +219,11 @@ namespace ObvoRo.Others
                             float fSet;
                             if (ID % 2 == 0)
                             {
-                                fSet = TopCCDShift[i];
+                                fSet = TopCCDShift[i % m_State_ViewCount[ID]];
                             }
                             else
                             {
-                                fSet = BackCCDShift[i];
+                                fSet = BackCCDShift[i % m_State_ViewCount[ID]];
                             }
 
                             if(i > 0 && i%m_State_ViewCount[ID] == 0)
@@ -232,7 +232,7 @@ namespace ObvoRo.Others
                                 fShift = fMSScanCTripGap * iMutil;
                             }
 
-                            fPos[i] = m_State_YStartPoint[ID] - (m_State_ViewWidth[ID] * m_Pixelmm[ID] * (float)i) + (fOver * (float)i) - fShift;
+                            fPos[i] = m_State_YStartPoint[ID] - (m_State_ViewWidth[ID] * m_Pixelmm[ID] * (float)i) + (fOver * (float)i) - fShift + fSet;
                         }
                     }
                     else
@@ -257,11 +257,11 @@ namespace ObvoRo.Others
                             float fSet;
                             if (ID % 2 == 0)
                             {
-                                fSet = TopCCDShift[i];
+                                fSet = TopCCDShift[i % m_State_ViewCount[ID]];
                             }
                             else
                             {
-                                fSet = BackCCDShift[i];
+                                fSet = BackCCDShift[i % m_State_ViewCount[ID]];
                             }
 
                             if (i > 0 && i % m_State_ViewCount[ID] == 0)
@@ -269,7 +269,7 @@ namespace ObvoRo.Others
                                 iMutil++;
                                 fShift = fMSScanSTripGap * iMutil;
                             }
-                            fPos[i] = m_State_YStartPoint[ID] - (m_State_ViewWidth[ID] * m_Pixelmm[ID] * (float)i) + (fOver * (float)i) + fShift;
+                            fPos[i] = m_State_YStartPoint[ID] - (m_State_ViewWidth[ID] * m_Pixelmm[ID] * (float)i) + (fOver * (float)i) + fShift + fSet;
                         }
                     }
                 }

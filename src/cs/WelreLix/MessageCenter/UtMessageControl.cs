@@ -355,6 +355,7 @@ namespace ObvoRo.MessageCenter
         }
         private void ReceiveData()
         {
+            int iKeep = 0;                                                  //上次讀到但未成包的byte數
             try
             {
                 while (true)
@@ -368,22 +369,23 @@ namespace ObvoRo.MessageCenter
                         if (m_NetStream.CanRead)
                         {
                          
-                            Array.Clear(m_bufRcv, 0, m_bufRcv.Length);
+                            Array.Clear(m_bufRcv, iKeep, m_bufRcv.Length - iKeep);
                             try
                             {
-                                m_NetStream.Read(m_bufRcv, 0, (int)m_bufRcv.Length);
+                                iLeft = m_NetStream.Read(m_bufRcv, iKeep, m_bufRcv.Length - iKeep);
                             }
                             catch (Exception ex)
                             {
                                 Common.DebugMsg.Add(LogType.LogPPCSocket, "", "ReceiveData", "Detect Connect Fail :" + ex.Message);                                
                                 CloseConnection();
                             }
-                            iLeft = m_bufRcv.Length;
                             iBufPos = 0;
                             if (iLeft == 0)
                             {
                                 Console.WriteLine("Loss Connect");
+                                CloseConnection();
                             }
+                            iLeft += iKeep;
                             while (iLeft >= m_bufSend.Length)
                             {
                                 #region 計算取到第幾個包
@@ -421,6 +423,8 @@ namespace ObvoRo.MessageCenter
                                 }
                                 #endregion
                             }
+                            Array.Copy(m_bufRcv, iBufPos, m_bufRcv, 0, iLeft);  //未成包的byte留到下次讀取
+                            iKeep = iLeft;
                         }
                         else
                         {
