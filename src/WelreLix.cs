@@ -668,11 +668,11 @@ namespace ObvoRo
 
             byte[] temSend = MyString.ToASCIIByteArray(mode.ToString());
             temSend.CopyTo(Sendbuf.sData, 0);
-            Sendbuf.cDoJob = (byte)51;
+            Sendbuf.cDoJob = (byte)RemoteConstant.SOCKET_StartInMaterial;
             byte[] SendData = ByteConvert.StructToBytes(Sendbuf);
             if (GlobalVar.LocalMessageControl.Local_Connecting == true)
             {
-                GlobalVar.LocalMessageControl.SendDataLocal(0, '3', SendData, SendData.Length);
+                GlobalVar.LocalMessageControl.SendDataLocal(0, RemoteConstant.SOCKET_StartInMaterial, SendData, SendData.Length);
             }
             else
             {
@@ -708,11 +708,11 @@ namespace ObvoRo
 
             byte[] temSend = MyString.ToASCIIByteArray(Code);
             temSend.CopyTo(Sendbuf.sData, 0);
-            Sendbuf.cDoJob = (byte)150;
+            Sendbuf.cDoJob = (byte)RemoteConstant.SOCKET_2DCodeNum;
             byte[] SendData = ByteConvert.StructToBytes(Sendbuf);
             for (int i = 0; i < PpcMaxNumber; i++)
             {
-                GlobalVar.MessageControl.SendData(i, '\u0096', SendData, SendData.Length);
+                GlobalVar.MessageControl.SendData(i, RemoteConstant.SOCKET_2DCodeNum, SendData, SendData.Length);
             }
         }
 
@@ -800,7 +800,7 @@ namespace ObvoRo
             byte[] SendData = ByteConvert.StructToBytes(Sendbuf);
             for (int i = 0; i < PpcMaxNumber; i++)
             {
-                GlobalVar.MessageControl.SendData(i, 'Y', SendData, SendData.Length);
+                GlobalVar.MessageControl.SendData(i, RemoteConstant.SOCKET_CheckVs, SendData, SendData.Length);
                 GlobalVar.DebugMsg.Add(LogType.LogPPCSocket, "", "", "Send SOCKET_CheckVs To PPC:" + (i + 1).ToString() + " totalPiece:" + totalPiece.ToString());
             }
         }
@@ -822,7 +822,7 @@ namespace ObvoRo
             ResetSendVSFileStatic();
             for (int i = 0; i < PpcMaxNumber; i++)
             {
-                GlobalVar.MessageControl.SendData(i, 'L', new byte[1], 1);
+                GlobalVar.MessageControl.SendData(i, RemoteConstant.SOCKET_SendVSFile, new byte[1], 1);
                 GlobalVar.DebugMsg.Add(LogType.LogPPCSocket, "", "", "Send SOCKET_SendVSFile To PPC:" + (i + 1).ToString());
             }
         }
@@ -858,7 +858,7 @@ namespace ObvoRo
             bNoCountBuffer = false;
             for (int i = 0; i < PpcMaxNumber; i++)
             {
-                GlobalVar.MessageControl.SendData(i, 'D', new byte[1], 1);
+                GlobalVar.MessageControl.SendData(i, RemoteConstant.SOCKET_AutoRun, new byte[1], 1);
                 GlobalVar.DebugMsg.Add(LogType.LogPPCSocket, "", "", "Send SOCKET_AutoRun To PPC:" + (i + 1).ToString());
             }
         }
@@ -921,10 +921,10 @@ namespace ObvoRo
 
                             byte[] temSend = MyString.ToASCIIByteArray(_2DCode_String);
                             temSend.CopyTo(Sendbuf2.sData, 0);
-                            Sendbuf2.cDoJob = (byte)150;
+                            Sendbuf2.cDoJob = (byte)RemoteConstant.SOCKET_2DCodeNum;
 
                             byte[] SendData2 = ByteConvert.StructToBytes(Sendbuf2);
-                            GlobalVar.MessageControl.SendData(index, '\u0096', SendData2, SendData2.Length);
+                            GlobalVar.MessageControl.SendData(index, RemoteConstant.SOCKET_2DCodeNum, SendData2, SendData2.Length);
 
                             Thread.Sleep(Wait2DCodeSend);
                         }
@@ -960,9 +960,9 @@ namespace ObvoRo
                             Sendbuf2.sData = new byte[40];
                             byte[] temSend = MyString.ToASCIIByteArray(_2DCode_String);
                             temSend.CopyTo(Sendbuf2.sData, 0);
-                            Sendbuf2.cDoJob = (byte)150;
+                            Sendbuf2.cDoJob = (byte)RemoteConstant.SOCKET_2DCodeNum;
                             byte[] SendData2 = ByteConvert.StructToBytes(Sendbuf2);
-                            GlobalVar.MessageControl.SendData(index, '\u0096', SendData2, SendData2.Length);
+                            GlobalVar.MessageControl.SendData(index, RemoteConstant.SOCKET_2DCodeNum, SendData2, SendData2.Length);
                             Thread.Sleep(Wait2DCodeSend);
                         }
                     }
@@ -970,7 +970,7 @@ namespace ObvoRo
             }
 
             _StartLiveOKFlag[index] = false;
-            GlobalVar.MessageControl.SendData(index, '\u0082', new byte[1], 1);
+            GlobalVar.MessageControl.SendData(index, RemoteConstant.SOCKET_StartLive, new byte[1], 1);
             GlobalVar.DebugMsg.Add(LogType.LogPPCSocket, "", "", "Send SOCKET_StartLive To PPC:" + (index + 1).ToString());
 
 
@@ -1041,7 +1041,7 @@ namespace ObvoRo
             if (GlobalVar.LocalMessageControl.Local_Connecting == true)
             {
                 GlobalVar.ThreeDDectorControl.bThreeD_StartEnd = false;
-                GlobalVar.LocalMessageControl.SendDataLocal(0, '\u00A2', SendData, SendData.Length);
+                GlobalVar.LocalMessageControl.SendDataLocal(0, RemoteConstant.SOCKET_3dDectorScanStart, SendData, SendData.Length);
             }
             else
             {
@@ -1053,7 +1053,7 @@ namespace ObvoRo
         {
             if (GlobalVar.LocalMessageControl.Local_Connecting == true)
             {
-                GlobalVar.LocalMessageControl.SendDataLocal(0, '\u00A1', null, 0);
+                GlobalVar.LocalMessageControl.SendDataLocal(0, RemoteConstant.SOCKET_3dDectorScanFinish, null, 0);
             }
             else
             {
@@ -1076,7 +1076,7 @@ namespace ObvoRo
             temSend.CopyTo(SendData, 0);
             if (GlobalVar.LocalMessageControl.Local_Connecting == true)
             {
-                GlobalVar.LocalMessageControl.SendDataLocal(0, '\u00A8', SendData, SendData.Length);
+                GlobalVar.LocalMessageControl.SendDataLocal(0, RemoteConstant.SOCKET_3dCameraMat_Bat_Serial, SendData, SendData.Length);
             }
         }
 
@@ -1094,7 +1094,7 @@ namespace ObvoRo
             byte[] SendData = ByteConvert.StructToBytes(Sendbuf);
             if (GlobalVar.LocalMessageControl.Local_Connecting == true)
             {
-                GlobalVar.LocalMessageControl.SendDataLocal(0, '\u00A9', SendData, SendData.Length);
+                GlobalVar.LocalMessageControl.SendDataLocal(0, RemoteConstant.SOCKET_3dCameraJumpPieceInspInfo, SendData, SendData.Length);
             }
         }
 
@@ -1113,7 +1113,7 @@ namespace ObvoRo
 
             if (GlobalVar.LocalMessageControl.Local_Connecting == true)
             {
-                GlobalVar.LocalMessageControl.SendDataLocal(0, '\u00A5', SendData, SendData.Length);
+                GlobalVar.LocalMessageControl.SendDataLocal(0, RemoteConstant.SOCKET_3dCameraAutoRun, SendData, SendData.Length);
             }
             else
             {
@@ -1134,7 +1134,7 @@ namespace ObvoRo
         {
             if (GlobalVar.LocalMessageControl.Local_Connecting == true)
             {
-                GlobalVar.LocalMessageControl.SendDataLocal(0, '\u00A7', null, 0);
+                GlobalVar.LocalMessageControl.SendDataLocal(0, RemoteConstant.SOCKET_3dCameraAutoRunFinish, null, 0);
                 GlobalVar.ThreeDDectorControl.AutoRunFlag = false;
                 GlobalVar.ThreeDDectorControl.SetAutoRunFlag(false);
             }
@@ -1149,11 +1149,11 @@ namespace ObvoRo
 
             byte[] temSend = MyString.ToASCIIByteArray(RecipeName);
             temSend.CopyTo(Sendbuf.sData, 0);
-            Sendbuf.cDoJob = (byte)73;
+            Sendbuf.cDoJob = (byte)RemoteConstant.SOCKET_LoadFile;
             byte[] SendData = ByteConvert.StructToBytes(Sendbuf);
             for (int i = 0; i < PpcMaxNumber; i++)
             {
-                GlobalVar.MessageControl.SendData(i, 'I', SendData, SendData.Length);
+                GlobalVar.MessageControl.SendData(i, RemoteConstant.SOCKET_LoadFile, SendData, SendData.Length);
                 GlobalVar.DebugMsg.Add(LogType.LogPPCSocket, "", "", "Send SOCKET_LoadFile To PPC:" + (i + 1).ToString() + " RecipeName:" + RecipeName);
             }
         }
@@ -1192,11 +1192,11 @@ namespace ObvoRo
 
             byte[] temSend = MyString.ToASCIIByteArray(RecipeName);
             temSend.CopyTo(Sendbuf.sData, 0);
-            Sendbuf.cDoJob = (byte)72;
+            Sendbuf.cDoJob = (byte)RemoteConstant.SOCKET_SaveFile;
             byte[] SendData = ByteConvert.StructToBytes(Sendbuf);
             for (int i = 0; i < 2; i++)
             {
-                GlobalVar.MessageControl.SendData(i, 'H', SendData, SendData.Length);
+                GlobalVar.MessageControl.SendData(i, RemoteConstant.SOCKET_SaveFile, SendData, SendData.Length);
                 GlobalVar.DebugMsg.Add(LogType.LogPPCSocket, "", "", "Send SOCKET_SaveFile To PPC:" + (i + 1).ToString() + " RecipeName:" + RecipeName);
             }
         }
@@ -1235,11 +1235,11 @@ namespace ObvoRo
 
             byte[] temSend = MyString.ToASCIIByteArray(RecipeName);
             temSend.CopyTo(Sendbuf.sData, 0);
-            Sendbuf.cDoJob = (byte)74;
+            Sendbuf.cDoJob = (byte)RemoteConstant.SOCKET_DeleteFile;
             byte[] SendData = ByteConvert.StructToBytes(Sendbuf);
             for (int i = 0; i < 2; i++)
             {
-                GlobalVar.MessageControl.SendData(i, 'J', SendData, SendData.Length);
+                GlobalVar.MessageControl.SendData(i, RemoteConstant.SOCKET_DeleteFile, SendData, SendData.Length);
                 GlobalVar.DebugMsg.Add(LogType.LogPPCSocket, "", "", "Send SOCKET_DeleteFile To PPC:" + (i + 1).ToString() + " RecipeName:" + RecipeName);
             }
         }
@@ -1277,12 +1277,12 @@ namespace ObvoRo
 
             byte[] temSend = MyString.ToASCIIByteArray(VSName);
             temSend.CopyTo(Sendbuf.sData, 0);
-            Sendbuf.cDoJob = (byte)75;
+            Sendbuf.cDoJob = (byte)RemoteConstant.SOCKET_SendVSName;
             byte[] SendData = ByteConvert.StructToBytes(Sendbuf);
 
             for (int i = 0; i < PpcMaxNumber; i++)
             {
-                GlobalVar.MessageControl.SendData(i, 'K', SendData, SendData.Length);
+                GlobalVar.MessageControl.SendData(i, RemoteConstant.SOCKET_SendVSName, SendData, SendData.Length);
                 GlobalVar.DebugMsg.Add(LogType.LogPPCSocket, "", "", "Send SOCKET_SendVSName To PPC:" + (i + 1).ToString() + "VSName: " + VSName);
             }
         }
@@ -1312,12 +1312,12 @@ namespace ObvoRo
 
             byte[] temSend = MyString.ToASCIIByteArray(VSName);
             temSend.CopyTo(Sendbuf.sData, 0);
-            Sendbuf.cDoJob = (byte)75;
+            Sendbuf.cDoJob = (byte)RemoteConstant.SOCKET_SendVSName;
             byte[] SendData = ByteConvert.StructToBytes(Sendbuf);
 
             for (int i = 0; i < PpcMaxNumber; i++)
             {
-                GlobalVar.MessageControl.SendData(i, 'K', SendData, SendData.Length);
+                GlobalVar.MessageControl.SendData(i, RemoteConstant.SOCKET_SendVSName, SendData, SendData.Length);
                 GlobalVar.DebugMsg.Add(LogType.LogPPCSocket, "", "", "Send SOCKET_SendVSName To PPC:" + (i + 1).ToString() + "VSName: " + VSName);
             }
         }
@@ -1341,7 +1341,7 @@ namespace ObvoRo
                 iTopStarLiveTimes = 0;
                 iBackStarLiveTimes = 0;
                 _iPPCImageBuffer[i] = 0;
-                GlobalVar.MessageControl.SendData(i, 'N', new byte[1], 1);
+                GlobalVar.MessageControl.SendData(i, RemoteConstant.SOCKET_ResetCount, new byte[1], 1);
                 GlobalVar.DebugMsg.Add(LogType.LogPPCSocket, "", "", "Send SOCKET_ResetCount To PPC:");
 
                 for (int j = 0; j < MaxStripNum; j++)
@@ -1547,19 +1547,19 @@ namespace ObvoRo
             {
                 switch (cType)
                 {
-                    case '1':
+                    case RemoteConstant.SOCKET_CONNECT:
                         GlobalVar.DebugMsg.Add(LogType.LogPPCSocket, "", "", "Receive SOCKET_CONNECT From PPC:" + (ID + 1).ToString());
                         _SocketConnect[ID] = true;
                         break;
 
-                    case '0':
+                    case RemoteConstant.SOCKET_DISCONNECT:
                         GlobalVar.DebugMsg.Add(LogType.LogPPCSocket, "", "", "Receive SOCKET_DISCONNECT From PPC:" + (ID + 1).ToString());
                         _SocketConnect[ID] = false;
                         if (!GlobalVar.MessageControl.SelfSendDisconnect)
                             GlobalVar.MessageControl.CloseConnect(ID, false);
                         break;
 
-                    case 'C':
+                    case RemoteConstant.SOCKET_SendParam:
                         {
                             GlobalVar.DebugMsg.Add(LogType.LogPPCSocket, "", "", "Receive SOCKET_SendParam From PPC:" + (ID + 1).ToString());
                             ParamStru Param = (ParamStru)ByteConvert.BytesToStruct(RMTInfo.pDataBuf, typeof(ParamStru));
@@ -1567,51 +1567,51 @@ namespace ObvoRo
                         }
                         break;
 
-                    case 'l':
+                    case RemoteConstant.SOCKET_SendVSFileOK:
                         GlobalVar.DebugMsg.Add(LogType.LogPPCSocket, "", "", "Receive SOCKET_SendVSFileOK From PPC:" + (ID + 1).ToString());
                         _SendVSFileStatic[ID] = true;
                         break;
 
-                    case 'a':
+                    case RemoteConstant.SOCKET_SendSmallImageUnsuccessfully:
                         GlobalVar.DebugMsg.Add(LogType.LogPPCSocket, "", "", "Receive SOCKET_SendSmallImageUnsuccessfully From PPC:" + (ID + 1).ToString());
                         break;
 
-                    case 'E':
+                    case RemoteConstant.SOCKET_RunOnce:
                         GlobalVar.DebugMsg.Add(LogType.LogPPCSocket, "", "", "Receive SOCKET_RunOnce From PPC:" + (ID + 1).ToString());
                         bNoCountBuffer = true;
                         m_DelegateRunOnce(ID % 2);
                         break;
 
-                    case 'd':
+                    case RemoteConstant.SOCKET_AutoRunOK:
                         _AutoRunOKFlag[ID] = true;
                         GlobalVar.DebugMsg.Add(LogType.LogPPCSocket, "", "", "Receive SOCKET_AutoRunOK From PPC:" + (ID + 1).ToString());
                         break;
 
-                    case 'i':
+                    case RemoteConstant.SOCKET_LoadFileOK:
                         _LoadFileOKFlag[ID] = true;
                         GlobalVar.DebugMsg.Add(LogType.LogPPCSocket, "", "", "Receive SOCKET_LoadFileOK From PPC:" + (ID + 1).ToString());
                         break;
 
-                    case 'h':
+                    case RemoteConstant.SOCKET_SaveFileOK:
                         _SaveFileOKFlag[ID] = true;
                         GlobalVar.DebugMsg.Add(LogType.LogPPCSocket, "", "", "Receive SOCKET_SaveFileOK From PPC:" + (ID + 1).ToString());
                         break;
 
-                    case 'j':
+                    case RemoteConstant.SOCKET_DeleteFileOK:
                         _DeleteFileOKFlag[ID] = true;
                         GlobalVar.DebugMsg.Add(LogType.LogPPCSocket, "", "", "Receive SOCKET_DeleteFileOK From PPC:" + (ID + 1).ToString());
                         break;
 
-                    case '9':
+                    case RemoteConstant.SOCKET_AOI_COMMAND:
                         {
                             GlobalVar.DebugMsg.Add(LogType.LogPPCSocket, "", "", "Receive SOCKET_AOI_COMMAND From PPC:" + (ID + 1).ToString());
                             SendData Data = (SendData)ByteConvert.BytesToStruct(RMTInfo.pDataBuf, typeof(SendData));
-                            if (Data.cDoJob == 6)
+                            if (Data.cDoJob == RemoteConstant.SOCKET_AOI_GRAB_NEXT_ONE)
                                 _iPPCImageBuffer[ID]--;
                         }
                         break;
 
-                    case 'F':
+                    case RemoteConstant.SOCKET_InspectResult:
                         {
                             int row = (ID < 3) ? ID : 3;
                             int times;
@@ -1657,7 +1657,7 @@ namespace ObvoRo
                         }
                         break;
 
-                    case 'X':
+                    case RemoteConstant.SOCKET_CheckDFN:
                         {
                             CheckDefectNumStru DefectData = (CheckDefectNumStru)ByteConvert.BytesToStruct(RMTInfo.pDataBuf, typeof(CheckDefectNumStru));
                             if (ID == 0 || ID == 1 || ID == 2 || ID == 3)
@@ -1669,12 +1669,12 @@ namespace ObvoRo
                         }
                         break;
 
-                    case '\u0083':
+                    case RemoteConstant.SOCKET_StartLiveOK:
                         _StartLiveOKFlag[ID] = true;
                         GlobalVar.DebugMsg.Add(LogType.LogPPCSocket, "", "", "Receive SOCKET_StartLiveOK From PPC:" + (ID + 1).ToString());
                         break;
 
-                    case '\u0097':
+                    case RemoteConstant.SOCKET_2DCodeNumOK:
                         _TwoDCodeNumFlag[ID] = true;
                         break;
                 }
@@ -1683,7 +1683,7 @@ namespace ObvoRo
             {
                 switch (cType)
                 {
-                    case '4':
+                    case RemoteConstant.SOCKET_StartInMaterialOK:
                         {
                             InMaterialDataSocket MaterialData = (InMaterialDataSocket)ByteConvert.BytesToStruct(RMTInfo.pDataBuf, typeof(InMaterialDataSocket));
                             if (MaterialData.InMaterialTroughNumber > 0)
@@ -1709,14 +1709,14 @@ namespace ObvoRo
                         }
                         break;
 
-                    case '\u00A0':
+                    case RemoteConstant.SOCKET_3dDetectorInfo:
                         {
                             sParam3DDectotInfo Info = (sParam3DDectotInfo)ByteConvert.BytesToStruct(RMTInfo.pDataBuf, typeof(sParam3DDectotInfo));
                             Set3DDetectCameraParameter(ID, Info);
                         }
                         break;
 
-                    case '\u00A3':
+                    case RemoteConstant.SOCKET_3dDectorCheckStart:
                         {
                             SendData Data = (SendData)ByteConvert.BytesToStruct(RMTInfo.pDataBuf, typeof(SendData));
                             if (Data.dData == 1d)
@@ -1726,12 +1726,12 @@ namespace ObvoRo
                         }
                         break;
 
-                    case '\u00A4':
+                    case RemoteConstant.SOCKET_3dDectorRunOnce:
                         GlobalVar.DebugMsg.Add(LogType.Log3DCamera, "", "", "Receive SOCKET_RunOnce From 3dProgram:" + (ID + 1).ToString());
                         m_Delegate3dDetectorRunOnce(ID % 2);
                         break;
 
-                    case '\u00A6':
+                    case RemoteConstant.SOCKET_3dCameraAutoRunOK:
                         GlobalVar.ThreeDDectorControl.AutoRunFlag = true;
                         GlobalVar.ThreeDDectorControl.SetAutoRunFlag(true);
                         break;

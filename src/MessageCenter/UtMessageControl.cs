@@ -172,7 +172,7 @@ namespace ObvoRo.MessageCenter
                                     ReceiveClass[i].ReceiveCallbackEvent +=new UtMessageReceiveAndSend.ReceiveCallbackHandler(OnReceiveData);
                                     ReceiveClass[i].ClientCloseCallbackEvent +=new UtMessageReceiveAndSend.ClientCloseCallbackHandler(OnCloseConnect);
                                     PPC_Connecting[i] = true;                                   
-                                    SendMainFormPPCConnect(i, 49);//連線
+                                    SendMainFormPPCConnect(i, (byte)RemoteConstant.SOCKET_CONNECT);//連線
                                     Matach = true;
                                     break;
                                 }
@@ -190,7 +190,7 @@ namespace ObvoRo.MessageCenter
                                 LocalReceiveClass.ReceiveCallbackEvent += new UtMessageReceiveAndSend.ReceiveCallbackHandler(OnReceiveDataLocal);
                                 LocalReceiveClass.ClientCloseCallbackEvent += new UtMessageReceiveAndSend.ClientCloseCallbackHandler(OnCloseConnectLocal);
                                 Local_Connecting = true;                               
-                                SendMainFormPPCConnectLocal(10, 49);//連線
+                                SendMainFormPPCConnectLocal(10, (byte)RemoteConstant.SOCKET_CONNECT);//連線
                                 Matach = true;
                             }
                             #endregion
@@ -216,7 +216,7 @@ namespace ObvoRo.MessageCenter
             {
                 SocketCallbackEvent(Index,RMTInfo);
             }
-            if (RMTInfo.cType == 48)
+            if (RMTInfo.cType == RemoteConstant.SOCKET_DISCONNECT)
             {
                 CloseConnect(Index, true);
             }
@@ -227,7 +227,7 @@ namespace ObvoRo.MessageCenter
             {
                 SocketCallbackEvent(Index, RMTInfo, CallBackKindLocal);
             }
-            if (RMTInfo.cType == 48)
+            if (RMTInfo.cType == RemoteConstant.SOCKET_DISCONNECT)
             {
                 CloseConnectLocal(Index, true);
             }
@@ -272,7 +272,7 @@ namespace ObvoRo.MessageCenter
             {
                 if (SendDisconectToRemote==true)
                 {
-                    SendData(CloseID, (char)48, new byte[1], 1);//通知送出端斷線
+                    SendData(CloseID, RemoteConstant.SOCKET_DISCONNECT, new byte[1], 1);//通知送出端斷線
                 }                
                 ReceiveClass[CloseID].CloseConnection();
             }            
@@ -283,7 +283,7 @@ namespace ObvoRo.MessageCenter
             {
                 if (SendDisconectToRemote == true)
                 {
-                    SendDataLocal(CloseID, (char)48, new byte[1], 1);//通知送出端斷線
+                    SendDataLocal(CloseID, RemoteConstant.SOCKET_DISCONNECT, new byte[1], 1);//通知送出端斷線
                 }
                 LocalReceiveClass.CloseConnection();
             }
@@ -291,7 +291,7 @@ namespace ObvoRo.MessageCenter
         private void OnCloseConnect(int CloseID)
         {           
             SelfSendDisconnect = true;
-            SendMainFormPPCConnect(CloseID, 48);//斷線
+            SendMainFormPPCConnect(CloseID, (byte)RemoteConstant.SOCKET_DISCONNECT);//斷線
             SelfSendDisconnect = false;
             PPC_Connecting[CloseID] = false;
             Common.DebugMsg.Add(LogType.LogPPCSocket, "", "OnCloseConnect","Detect ID: "+ CloseID.ToString() + " disconnect");
@@ -300,7 +300,7 @@ namespace ObvoRo.MessageCenter
         private void OnCloseConnectLocal(int CloseID)
         {
             SelfSendDisconnectLocal = true;
-            SendMainFormPPCConnectLocal(CloseID, 48);//斷線
+            SendMainFormPPCConnectLocal(CloseID, (byte)RemoteConstant.SOCKET_DISCONNECT);//斷線
             SelfSendDisconnectLocal = false;
             Local_Connecting = false;
             LocalReceiveClass = null;
@@ -339,7 +339,7 @@ namespace ObvoRo.MessageCenter
         #endregion
         #region Public Vraible
         public byte[] m_bufSend=new byte[4103];
-        public byte[] m_bufRcv=new byte[40960];
+        public byte[] m_bufRcv=new byte[Constant.MAX_RECEIVEBUFFER];
         public SocketPackageStru m_ReceiveCommand=new SocketPackageStru();
         #endregion
         
@@ -395,7 +395,7 @@ namespace ObvoRo.MessageCenter
                                 }
                                 #endregion
                                 #region 解析封包              
-                                if (((byte)System.BitConverter.ToChar(m_bufRcv, iBufPos)) == 42)
+                                if (((byte)System.BitConverter.ToChar(m_bufRcv, iBufPos)) == RemoteConstant.PACKAGE_StartByte)
                                 {
                                     m_ReceiveCommand.cStartByte = (byte)System.BitConverter.ToChar(m_bufRcv, iBufPos);
                                     iBufPos++;
@@ -408,7 +408,7 @@ namespace ObvoRo.MessageCenter
                                     m_ReceiveCommand.cEndByte = m_bufRcv[iBufPos];
                                     iBufPos++;
 
-                                    if (m_ReceiveCommand.cStartByte == 42)
+                                    if (m_ReceiveCommand.cStartByte == RemoteConstant.PACKAGE_StartByte)
                                     {
                                         iLeft -= m_bufSend.Length;
                                         if (ReceiveCallbackEvent != null)
@@ -458,8 +458,8 @@ namespace ObvoRo.MessageCenter
         public unsafe void SendData(char cType, byte[] pData, int nSize)
         {
             SocketPackageStru m_TxData = new SocketPackageStru();
-            m_TxData.cStartByte = 42;
-            m_TxData.cEndByte = 13;
+            m_TxData.cStartByte = (byte)RemoteConstant.PACKAGE_StartByte;
+            m_TxData.cEndByte = (byte)RemoteConstant.PACKAGE_EndByte;
             m_TxData.nLen = nSize;
             m_TxData.cType = (byte)cType;
             if (nSize != 0)
