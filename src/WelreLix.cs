@@ -519,7 +519,6 @@ namespace ObvoRo
 
             if (PpcMaxNumber <= 0)
                 PpcMaxNumber = 1;
-            PpcMaxNumber = PpcMaxNumber;
 
             GlobalVar.MessageControl = new UtMessageControl("PPC Message", PpcMaxNumber, 1);
             GlobalVar.LocalMessageControl = new UtMessageControl("Local Message",PpcMaxNumber, 1);
@@ -795,7 +794,6 @@ namespace ObvoRo
         {
             CheckVsDataStru Sendbuf;
             Sendbuf = new CheckVsDataStru();
-            Sendbuf.nTotalNum = 0;
             Sendbuf.nTotalNum = totalPiece;
             byte[] SendData = ByteConvert.StructToBytes(Sendbuf);
             for (int i = 0; i < PpcMaxNumber; i++)
@@ -1036,7 +1034,7 @@ namespace ObvoRo
 
             byte[] temSend = MyString.ToASCIIByteArray(num.ToString());
             temSend.CopyTo(Sendbuf.sData, 0);
-            Sendbuf.cDoJob = (byte)51;
+            Sendbuf.cDoJob = 51;
             byte[] SendData = ByteConvert.StructToBytes(Sendbuf);
             if (GlobalVar.LocalMessageControl.Local_Connecting == true)
             {
@@ -1107,7 +1105,7 @@ namespace ObvoRo
 
             byte[] temSend = MyString.ToASCIIByteArray(num.ToString());
             temSend.CopyTo(Sendbuf.sData, 0);
-            Sendbuf.cDoJob = (byte)51;
+            Sendbuf.cDoJob = 51;
             byte[] SendData = ByteConvert.StructToBytes(Sendbuf);
 
 
@@ -1505,7 +1503,7 @@ namespace ObvoRo
         {
             try
             {
-                IPAddress _CheckIp = new IPAddress(new byte[] { 192, 168, 3, 5 });
+                IPAddress _CheckIp;
                 if (IPAddress.TryParse(Ip, out _CheckIp))
                 {
                     CpcIp = Ip;
@@ -1770,9 +1768,8 @@ namespace ObvoRo
             GlobalVar.ThreeDDectorControl.SetTableShift(TableShift);
         }
 
-        private void SetParameter(int ID, ParamStru data)
+        private void SetParameter(int ID, ParamStru Data)
         {
-            ParamStru Data = data;
             GlobalVar.ProductInfo.PPCData.m_State_Height[ID % 2] = Data.fUnitHPitch;
             GlobalVar.ProductInfo.PPCData.m_State_ViewCount[ID % 2] = Data.nVView;
             GlobalVar.ProductInfo.PPCData.m_State_ViewLneNum[ID % 2] = Data.nHNum;

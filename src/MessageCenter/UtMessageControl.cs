@@ -41,9 +41,7 @@ namespace ObvoRo.MessageCenter
                 return false;
             try
             {
-                byte[] IpBytes = new byte[] { 192, 168, 3, 0 };
-                IpBytes[3] = (byte)(PpcIpStart+ID);
-                IPAddress IpAdr = new IPAddress(IpBytes);
+                IPAddress IpAdr;
                 if (IPAddress.TryParse(Ip, out IpAdr))
                 {
                     PpcIp[ID] = Ip;
@@ -395,11 +393,11 @@ namespace ObvoRo.MessageCenter
                                 }
                                 #endregion
                                 #region 解析封包              
-                                if (((byte)System.BitConverter.ToChar(m_bufRcv, iBufPos)) == RemoteConstant.PACKAGE_StartByte)
+                                if (m_bufRcv[iBufPos] == RemoteConstant.PACKAGE_StartByte)
                                 {
-                                    m_ReceiveCommand.cStartByte = (byte)System.BitConverter.ToChar(m_bufRcv, iBufPos);
+                                    m_ReceiveCommand.cStartByte = m_bufRcv[iBufPos];
                                     iBufPos++;
-                                    m_ReceiveCommand.cType = (byte)System.BitConverter.ToInt32(m_bufRcv, iBufPos);
+                                    m_ReceiveCommand.cType = m_bufRcv[iBufPos];
                                     iBufPos++;
                                     m_ReceiveCommand.nLen = System.BitConverter.ToInt32(m_bufRcv, iBufPos);
                                     iBufPos += 4;
@@ -485,8 +483,6 @@ namespace ObvoRo.MessageCenter
             Array.Copy(m_TxData.pDataBuf, 0, m_bufSend, iAccStringLen, m_TxData.pDataBuf.Length);
             iAccStringLen += m_TxData.pDataBuf.Length;
             Array.Copy(BitConverter.GetBytes((Int16)(m_TxData.cEndByte)), 0, m_bufSend, iAccStringLen, 1);
-            TcpClient Client = new TcpClient();
-            Client = this.Client;
             try
             {
                 m_NetStream = Client.GetStream();

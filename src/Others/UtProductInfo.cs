@@ -342,7 +342,7 @@ namespace ObvoRo.Others
             {
                 set
                 {
-                    datas = (string)value;
+                    datas = value;
                 }
                 get
                 {

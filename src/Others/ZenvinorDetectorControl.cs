@@ -221,7 +221,7 @@ namespace ObvoRo.Others
         /// 3d相机当前分辨率
         /// </summary>
         /// <returns></returns>
-        public float GetThreeD_Resolution() { return (float)ThreeDDectorControl.ThreeD_CameraResolution / (float)1000; }
+        public float GetThreeD_Resolution() { return ThreeDDectorControl.ThreeD_CameraResolution / 1000; }
 
         /// <summary>
         /// Check自动模式Flag
